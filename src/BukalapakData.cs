@@ -443,6 +443,14 @@ namespace AlteRen
             public string scope { get; set; }
             public string token_type { get; set; }
             public string user_id { get; set; }
+            public BukalapakSessionCookies Cookies { get; set; }
+        }
+
+        public class BukalapakSessionCookies
+        {
+            public System.Net.Cookie TxxdsCookie { get; set; }
+            public System.Net.Cookie CtId { get; set; }
+            public System.Net.Cookie contactor { get; set; }
         }
 
         public class Produk

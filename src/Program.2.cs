@@ -1,4 +1,4 @@
-using BukalapakData;
+using static AlteRen.BukalapakData;
 using ChatManagerShared;
 using Newtonsoft.Json;
 using PriorityQueues;

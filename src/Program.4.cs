@@ -32,7 +32,7 @@ namespace AlteRen
             try
             {
                 step = 1;
-                CampaignResults campaignResult;
+                CampaignResult campaignResult;
                 List<string> templateMsgs;
                 List<IdNama> toId;
                 List<ObsalinFile> noboxfile;

@@ -16,7 +16,6 @@ using Serilog;
 using Serilog.Extensions.Logging;
 using Websocket.Client;
 using ChatManagerShared;
-using ChatManagerShared.Utils;
 using RabbitMQ.Client.Events;
 
 namespace AlteRen
@@ -93,7 +92,7 @@ namespace AlteRen
                 if (Inbox == null)
                 {
                     Inbox = new AxInbox(Account);
-                    Inbox.sendMessage = sendMessage;
+                    Inbox.sendMessage = SendMessageText;
                     Inbox.rabbitAccountBOT = RabbitAccountBOT;
                 }
 
@@ -138,8 +137,10 @@ namespace AlteRen
 
                 step += 1;
 
-                var url2 = new Uri("wss://c5.bukalapak.com/palaver/websocket?access_token=" + BukalapakSession.access_token + "&client_version=20210302&is_staff=false");
+                var url2 = new Uri(ChatM.BukalapakSocketUrl + "?access_token=" + BukalapakSession.access_token + "&client_version=20210302&is_staff=false");
                 sndr_idvalidasi = BukalapakSession.user_id;
+                ApiUrl = ChatM.BukalapakApiUrl;
+                ApiUrlImage = ChatM.BukalapakApiUrlImage;
 
                 step += 1;
 

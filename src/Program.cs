@@ -1,4 +1,4 @@
-using BukalapakData;
+using static AlteRen.BukalapakData;
 using ChatManagerShared;
 using static ChatManagerShared.ChatM;
 using ChatManagerShared.Models.WebsocketAgent;
@@ -137,6 +137,8 @@ namespace AlteRen
 
                     int port = int.Parse(args[2]);
                     await StartWebsocketAgent(port);
+                    Console.CancelKeyPress += Program_CancelKeyPress;
+                    AppDomain.CurrentDomain.ProcessExit += new EventHandler(CurrentDomain_ProcessExit);
                     // Keeps the process alive. All further work happens in websocket callbacks on
                     // other threads.
                     Console.ReadLine();
@@ -415,7 +417,7 @@ namespace AlteRen
                                     // The queued message arrives as a JSON string inside data and
                                     // is parsed separately.
                                     var vRabbitMsg = JsonConvert.DeserializeObject<RabbitMsg>((string)msgAgent.data["message"]);
-                                    ProcessMessage(vRabbitMsg);
+                                    OnTimerSendMessage(vRabbitMsg);
                                 }
                             }
                             break;
@@ -499,7 +501,7 @@ namespace AlteRen
             }
         }
         
-        public static async void UpdateBot(Account account)
+        public static async void UpdateBotAndRestart(Account account)
         {
             int Step = 0;
 
@@ -513,7 +515,7 @@ namespace AlteRen
             }
             catch (Exception ex)
             {
-                Log.Error($"UpdateBot step {Step}: {ex.Message}");
+                Log.Error($"UpdateBotAndRestart step {Step}: {ex.Message}");
             }
         }
         /// <summary>
@@ -664,7 +666,7 @@ namespace AlteRen
             }
         }
 
-        public static async Task Start()
+        public static async Task StartWithCookies()
         {
             int Step = 0;
             try
@@ -821,7 +823,7 @@ namespace AlteRen
                     string[] cannotError = { "code '404'", "code '403'", "code 'Forbidden'" };
                     if (!cannotError.Any(e => ex.Message.Contains(e)))
                     {
-                        Log.Error("Start step {0}: {1}", Step, ex.Message);
+                        Log.Error("StartWithCookies step {0}: {1}", Step, ex.Message);
                     }
                 }
             }
