@@ -96,7 +96,7 @@ namespace BukalapakStandIn
                 {
                     return state.Authorized(request) ? Results.NotFound() : Results.Unauthorized();
                 }
-                var messages = new JsonArray(state.Sent.Where(m => (long)m["partner_id"] == partner).Select(m => m.DeepClone()).ToArray());
+                var messages = new JsonArray(state.Sent.Where(m => (string)m["partner_id"] == partner.ToString()).Select(m => m.DeepClone()).ToArray());
                 return Results.Json(new JsonObject { ["data"] = new JsonObject { ["users"] = new JsonArray(user.DeepClone()), ["messages"] = messages }, ["meta"] = new JsonObject { ["http_status"] = 200 } });
             });
 
