@@ -85,47 +85,41 @@ namespace BukalapakStandIn
                 Console.WriteLine("seller disconnected");
             });
 
-            app.MapGet("/me", (HttpRequest request) => state.Authorized(request)
-                ? Results.Json(new JsonObject { ["data"] = data["seller"].DeepClone(), ["meta"] = new JsonObject { ["http_status"] = 200 } })
-                : Results.Unauthorized());
+            // The REST paths answer only a valid access token, given as Bearer.
+            var api = app.MapGroup("").AddEndpointFilter(async (context, next) =>
+                state.Authorized(context.HttpContext.Request) ? await next(context) : Results.Unauthorized());
 
-            app.MapGet("/messages/{partner}", (HttpRequest request, long partner) =>
+            api.MapGet("/me", () => Results.Json(new JsonObject { ["data"] = data["seller"].DeepClone(), ["meta"] = new JsonObject { ["http_status"] = 200 } }));
+
+            api.MapGet("/messages/{partner}", (long partner) =>
             {
                 var user = state.Customer(partner);
-                if (!state.Authorized(request) || user == null)
+                if (user == null)
                 {
-                    return state.Authorized(request) ? Results.NotFound() : Results.Unauthorized();
+                    return Results.NotFound();
                 }
                 var messages = new JsonArray(state.Sent.Where(m => (string)m["partner_id"] == partner.ToString()).Select(m => m.DeepClone()).ToArray());
                 return Results.Json(new JsonObject { ["data"] = new JsonObject { ["users"] = new JsonArray(user.DeepClone()), ["messages"] = messages }, ["meta"] = new JsonObject { ["http_status"] = 200 } });
             });
 
-            app.MapGet("/transactions/{id}", (HttpRequest request, long id) =>
+            api.MapGet("/transactions/{id}", (long id) =>
             {
                 var transaction = data["transactions"].AsArray().FirstOrDefault(t => (long)t["id"] == id);
-                if (!state.Authorized(request) || transaction == null)
+                if (transaction == null)
                 {
-                    return state.Authorized(request) ? Results.NotFound() : Results.Unauthorized();
+                    return Results.NotFound();
                 }
                 return Results.Json(new JsonObject { ["data"] = transaction.DeepClone(), ["meta"] = new JsonObject { ["http_status"] = 200 } });
             });
 
-            app.MapGet("/transactions", (HttpRequest request, long buyer_id) =>
+            api.MapGet("/transactions", (long buyer_id) =>
             {
-                if (!state.Authorized(request))
-                {
-                    return Results.Unauthorized();
-                }
                 var list = data["transactions"].AsArray().Where(t => (long)t["buyer"]["id"] == buyer_id).Select(t => t.DeepClone()).ToArray();
                 return Results.Json(new JsonObject { ["data"] = new JsonArray(list), ["meta"] = new JsonObject { ["http_status"] = 200, ["total"] = list.Length } });
             });
 
-            app.MapPost("/messages", async (HttpRequest request) =>
+            api.MapPost("/messages", async (HttpRequest request) =>
             {
-                if (!state.Authorized(request))
-                {
-                    return Results.Unauthorized();
-                }
                 var message = JsonNode.Parse(await new StreamReader(request.Body).ReadToEndAsync()).AsObject();
                 message["id"] = state.Now();
                 state.Sent.Enqueue(message);
@@ -134,11 +128,11 @@ namespace BukalapakStandIn
                 return Results.Json(new JsonObject { ["data"] = message.DeepClone(), ["meta"] = new JsonObject { ["http_status"] = 201 } });
             });
 
-            app.MapPost("/images", async (HttpRequest request) =>
+            api.MapPost("/images", async (HttpRequest request) =>
             {
-                if (!state.Authorized(request) || !request.HasFormContentType)
+                if (!request.HasFormContentType)
                 {
-                    return state.Authorized(request) ? Results.BadRequest() : Results.Unauthorized();
+                    return Results.BadRequest();
                 }
                 var file = (await request.ReadFormAsync()).Files[0];
                 using var bytes = new MemoryStream();

@@ -125,9 +125,12 @@ namespace AlteRen.Tests
             return (await GetList(Bukalapak.Urls.First() + "/stub/frames")).Select(f => (string)f).ToList();
         }
 
-        public async Task ToAgent(string cmd, string key, JsonNode value)
+        public Task ToAgent(string cmd, string key, JsonNode value) => ToAgent(cmd, new JsonObject { [key] = value });
+
+        /// <summary>Sends the agent a message, as the coordinator does.</summary>
+        public async Task ToAgent(string cmd, JsonObject data)
         {
-            var message = new JsonObject { ["accountId"] = 1001, ["cmd"] = cmd, ["data"] = new JsonObject { [key] = value } };
+            var message = new JsonObject { ["accountId"] = 1001, ["cmd"] = cmd, ["data"] = data };
             (await Http.PostAsync(CoordinatorUrl + "send", new StringContent(message.ToJsonString()))).EnsureSuccessStatusCode();
         }
 

@@ -133,8 +133,8 @@ namespace AlteRen.Tests
         {
             long offset = AgentFixture.LogLength();
             string id = Guid.NewGuid().ToString("N");
-            await f.Http.PostAsync(f.CoordinatorUrl + "send", new StringContent($"{{\"accountId\":1001,\"cmd\":\"rabbitMQBasicPublish\",\"data\":{{\"isError\":true,\"errorMsg\":\"queue {id}\"}}}}"));
-            await f.Http.PostAsync(f.CoordinatorUrl + "send", new StringContent($"{{\"accountId\":1001,\"cmd\":\"SessionExpired\",\"data\":{{\"isError\":true,\"errorMsg\":\"expiry {id}\"}}}}"));
+            await f.ToAgent("rabbitMQBasicPublish", new JsonObject { ["isError"] = true, ["errorMsg"] = $"queue {id}" });
+            await f.ToAgent("SessionExpired", new JsonObject { ["isError"] = true, ["errorMsg"] = $"expiry {id}" });
 
             var log = await AgentFixture.Until(() => AgentFixture.LogSince(offset), l => l.Contains($"SessionExpired Error expiry {id}"));
             Assert.Contains($"rabbitMQBasicPublish Error queue {id}", log);
