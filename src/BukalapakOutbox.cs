@@ -48,13 +48,18 @@ namespace AlteRen
             {
                 // The file name is built as Code-Id plus the .obsalin extension in PathSessions,
                 // so each account has one file, overwritten on every change.
-                string fileName = _Account.Code + "-" + _Account.Id;
-                string isiFile = JsonConvert.SerializeObject(LstOutbox, Formatting.Indented);
-                File.WriteAllText(ChatM.PathSessions + fileName + ".obsalin", isiFile);
+                // The lock keeps the timer's dequeue and AddMessage's enqueue out while the queue is
+                // written.
+                lock (LstOutbox)
+                {
+                    string fileName = _Account.Code + "-" + _Account.Id;
+                    string isiFile = JsonConvert.SerializeObject(LstOutbox, Formatting.Indented);
+                    File.WriteAllText(ChatM.PathSessions + fileName + ".obsalin", isiFile);
+                }
             }
             catch (Exception ex)
             {
-                Console.WriteLine("SaveOutboxToSessionFile: " + ex.Message, "Error");
+                Console.WriteLine("SaveOutboxToSessionFile: " + ex.Message);
             }
         }
 
@@ -107,7 +112,7 @@ namespace AlteRen
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"SetTimerNextProcess step {Step}: {ex.Message}", "Error");
+                Console.WriteLine($"SetTimerNextProcess step {Step}: {ex.Message}");
             }
         }
 
@@ -140,7 +145,8 @@ namespace AlteRen
                     // later send, including items queued earlier.
                     id_akun = SenderAccountId;
                     Step = 5;
-                    LstOutbox.Enqueue(o, prioritas);
+                    lock (LstOutbox)
+                        LstOutbox.Enqueue(o, prioritas);
 
                     Step = 6;
                     // The queue is written to the file once per recipient, so a list of N ids
@@ -158,7 +164,7 @@ namespace AlteRen
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"AddMessage step {Step}: {ex.Message}", "Error");
+                Console.WriteLine($"AddMessage step {Step}: {ex.Message}");
             }
 
         }
@@ -175,15 +181,17 @@ namespace AlteRen
                     Step = 2;
                     // The item leaves the queue before sending, so if a send throws, that item is
                     // dropped and its remaining parts are not retried.
-                    var o = LstOutbox.Dequeue();
+                    Outbox o;
+                    lock (LstOutbox)
+                        o = LstOutbox.Dequeue();
                     AdaPerubahan = true;
                     Step = 3;
                     if (o != null)
                     {
                         Step = 4;
                         string msg = o.FirstMessage;
-                        // An empty first message is removed, and the text loop is then skipped, so
-                        // only files are sent for this item.
+                        // An empty first message is removed; the messages after it are still sent,
+                        // and then the files.
                         if (msg == "")
                         {
                             o.Messages.Remove(o.FirstMessage);
@@ -192,7 +200,7 @@ namespace AlteRen
                         string ToId = o.ToId;
                         
                         Step = 7;
-                        if (!string.IsNullOrEmpty(msg))
+                        if (o.Messages.Count() > 0)
                         {
                             Step = 11;
                             foreach (string message in o.Messages)
@@ -229,7 +237,7 @@ namespace AlteRen
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"ProcessMessage step {Step}: {ex.Message}", "Error");
+                Console.WriteLine($"ProcessMessage step {Step}: {ex.Message}");
             }
             // When stopped, the item just processed still ends the run, but the timer is not
             // restarted, so items left in the queue stay unsent.
@@ -282,7 +290,7 @@ namespace AlteRen
                     TimerNextProcess.Stop();
                 }
                 else
-                    Console.WriteLine($"OnTimerNextProcess step {Step}: {ex.Message}", "Error");
+                    Console.WriteLine($"OnTimerNextProcess step {Step}: {ex.Message}");
             }
         }
     }

@@ -270,20 +270,15 @@ namespace AlteRen
                                                 xz.Add("Jumlah", product.quantity);
                                                 xz.Add("Nama", product.name);
                                                 xz.Add("harga", product.price);
-                                                // Indexing [0] throws if large_urls is null or
-                                                // empty; the ?? only covers a null first element.
-                                                // Any such invoice item aborts the whole message
-                                                // through the catch.
-                                                xz.Add("img", product.stuff.image.large_urls[0] ?? "");
+                                                // An item with no image, or an empty image list,
+                                                // gets "".
+                                                xz.Add("img", product.stuff.image.large_urls?.FirstOrDefault() ?? "");
                                                 xz.Add("url", product.stuff.product.url ?? "");
                                                 ProductList.Add(xz);
                                             });
 
-                                            // Unlike the per-item line above, this one does check
-                                            // large_urls for null before indexing. It still throws
-                                            // on an empty list, and items[0] throws on an invoice
-                                            // with no items.
-                                            string gbr = inv.data.items[0].stuff.image.large_urls != null ? inv.data.items[0].stuff.image.large_urls[0] : "";
+                                            // items[0] throws on an invoice with no items.
+                                            string gbr = inv.data.items[0].stuff.image.large_urls != null ? inv.data.items[0].stuff.image.large_urls.FirstOrDefault() : "";
 
                                             var ImgContact = new Dictionary<string, object>();
                                             ImgContact.Add("Filename", gbr ?? "");
@@ -331,9 +326,8 @@ namespace AlteRen
                             }
                             else
                             {
-                                // Single-type path. Here every product card is followed by its own
-                                // copy of the message text, so a message with several products
-                                // repeats the text once per product.
+                                // Single-type path. Here the product cards are followed by the
+                                // message text, once.
                                 if (type == "products")
                                 {
                                     var PesanProdukss = types[0].products;
@@ -353,12 +347,12 @@ namespace AlteRen
                                             PesanProdukss = PesanProduk;
                                             Step = 9;
                                             await RabbitContact(pesan, account, JsonConvert.SerializeObject(PesanProdukss), "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
-                                            if (pesan.content != null && pesan.content != "")
-                                            {
-                                                Log.Debug("From: " + pesan.sndr_id + " - " + pesan.content);
-                                                pesan.types = new List<BukalapakDatasType>();
-                                                await RabbitContact(pesan, account, "", "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
-                                            }
+                                        }
+                                        if (pesan.content != null && pesan.content != "")
+                                        {
+                                            Log.Debug("From: " + pesan.sndr_id + " - " + pesan.content);
+                                            pesan.types = new List<BukalapakDatasType>();
+                                            await RabbitContact(pesan, account, "", "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
                                         }
                                     }
                                 }
@@ -377,12 +371,12 @@ namespace AlteRen
                                                 xz.Add("Jumlah", product.quantity);
                                                 xz.Add("Nama", product.name);
                                                 xz.Add("harga", product.price);
-                                                xz.Add("img", product.stuff.image.large_urls[0] ?? "");
+                                                xz.Add("img", product.stuff.image.large_urls?.FirstOrDefault() ?? "");
                                                 xz.Add("url", product.stuff.product.url ?? "");
                                                 ProductList.Add(xz);
                                             });
 
-                                            string gbr = inv.data.items[0].stuff.image.large_urls != null ? inv.data.items[0].stuff.image.large_urls[0] : "";
+                                            string gbr = inv.data.items[0].stuff.image.large_urls != null ? inv.data.items[0].stuff.image.large_urls.FirstOrDefault() : "";
 
                                             var ImgContact = new Dictionary<string, object>();
                                             ImgContact.Add("Filename", gbr ?? "");
@@ -508,12 +502,12 @@ namespace AlteRen
                                                             xz.Add("Jumlah", product.quantity);
                                                             xz.Add("Nama", product.name);
                                                             xz.Add("harga", product.price);
-                                                            xz.Add("img", product.stuff.image.large_urls[0] ?? "");
+                                                            xz.Add("img", product.stuff.image.large_urls?.FirstOrDefault() ?? "");
                                                             xz.Add("url", product.stuff.product.url ?? "");
                                                             ProductList.Add(xz);
                                                         });
 
-                                                        string gbr = datas.items[0].stuff.image.large_urls != null ? datas.items[0].stuff.image.large_urls[0] : "";
+                                                        string gbr = datas.items[0].stuff.image.large_urls != null ? datas.items[0].stuff.image.large_urls.FirstOrDefault() : "";
 
                                                         var ImgContact = new Dictionary<string, object>();
                                                         ImgContact.Add("Filename", gbr ?? "");
@@ -619,10 +613,7 @@ namespace AlteRen
                                 {
                                     string idInv = types[0].transaction_id;
                                     InvoicePembeli? inv = await GetInvoice(long.Parse(idInv), account.Id.ToString(), long.Parse(pesan.rcvr_id), true);
-                                    // Unlike the multi-type path, inv itself is not null-checked
-                                    // here. A null result throws, and the catch logs it under Step
-                                    // 15, the last value set.
-                                    if (inv.data != null)
+                                    if (inv?.data != null)
                                     {
                                         if (inv.data.Count > 0)
                                         {
@@ -637,12 +628,12 @@ namespace AlteRen
                                                         xz.Add("Jumlah", product.quantity);
                                                         xz.Add("Nama", product.name);
                                                         xz.Add("harga", product.price);
-                                                        xz.Add("img", product.stuff.image.large_urls[0] ?? "");
+                                                        xz.Add("img", product.stuff.image.large_urls?.FirstOrDefault() ?? "");
                                                         xz.Add("url", product.stuff.product.url ?? "");
                                                         ProductList.Add(xz);
                                                     });
 
-                                                    string gbr = datas.items[0].stuff.image.large_urls != null ? datas.items[0].stuff.image.large_urls[0] : "";
+                                                    string gbr = datas.items[0].stuff.image.large_urls != null ? datas.items[0].stuff.image.large_urls.FirstOrDefault() : "";
 
                                                     var ImgContact = new Dictionary<string, object>();
                                                     ImgContact.Add("Filename", gbr ?? "");

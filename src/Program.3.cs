@@ -69,8 +69,8 @@ namespace AlteRen
                 var Data = new Campaign();
                 var Detail = new CampaignResult();
                 var Contact = new CampaignContact();
-                // If building the record fails, the exception is logged and publishing still goes
-                // ahead at step 99. That means a partially filled record can be sent to the queue.
+                // If building the record fails, the exception is logged and nothing is published,
+                // so a partially filled record never reaches the queue.
                 try
                 {
                     Step = 6;
@@ -152,7 +152,7 @@ namespace AlteRen
                         // body type 14.
                         if (types.Count > 1)
                         {
-                            var referenced_message_types1 = types[1].referenced_message.types;
+                            var referenced_message_types1 = types[1].referenced_message?.types;
 
                             Detail.Status = 11; // sent
                             string typeReply = message.types[0].type;
@@ -266,14 +266,15 @@ namespace AlteRen
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine($"RabbitAccount step {Step}: {ex.Message}", "Error");
+                    Console.WriteLine($"RabbitAccount step {Step}: {ex.Message}");
+                    return;
                 }
                 Step = 99;
                 rabbitMQAgent.BasicPublish("", ChatM.Queue_Web + "-" + ChatM.Cfg.Rabbit_Domain, null, Newtonsoft.Json.JsonConvert.SerializeObject(LstQueue));
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"RabbitAccount step {Step}: {ex.Message}", "Error");
+                Console.WriteLine($"RabbitAccount step {Step}: {ex.Message}");
             }
         }
 

@@ -383,7 +383,7 @@ namespace AlteRen
             catch (Exception ex)
             {
                 // The failure is written only to the console, with the last step reached.
-                Console.WriteLine($"OnTimerSendMessage step {step}: {ex.Message}", "Error");
+                Console.WriteLine($"OnTimerSendMessage step {step}: {ex.Message}");
             }
         }
     }

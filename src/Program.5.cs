@@ -237,15 +237,15 @@ namespace AlteRen
                 try
                 {
                     // If StartOrFail throws, the agent is reported as expired right away. A
-                    // reconnect loop starts only if IsConnected was still set from an earlier
-                    // session.
+                    // reconnect loop starts if IsConnected was still set from an earlier
+                    // session, or if the running loop was cancelled, as an update does.
                     await client.StartOrFail();
 
                 }
                 catch (Exception ex)
                 {
                     SendChangeStatus(new ChatM.ObsalinAgent { IsReady = true, IsExpired = true });
-                    if (IsConnected)
+                    if (IsConnected || cancellationTokenSourceReconnnect.IsCancellationRequested)
                     {
                         IsConnected = false;
 

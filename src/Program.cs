@@ -211,8 +211,8 @@ namespace AlteRen
                 Step = 7;
                 clientAgent.DisconnectionHappened.Subscribe(async info =>
                 {
-                    Environment.Exit(0);
                     Console.WriteLine($"Agent Disconnection happened, type: {info.Type}, error: {info.Exception?.Message}");
+                    Environment.Exit(0);
                 });
                 Step = 8;
                 clientAgent.MessageReceived.Subscribe(msg => MsgWebsocketAgent(msg));
@@ -548,13 +548,15 @@ namespace AlteRen
 
         /// <summary>
         /// Cancelling the token ends a pending delay in ReconnectWebsocketClient, whose
-        /// cancellation handler then clears IsRunningReconnect.
+        /// cancellation handler then clears IsRunningReconnect; it is cleared here too, so that a
+        /// new loop can start before the cancelled one has ended.
         /// </summary>
         public static void StopReconnectWebsocketClient()
         {
             try
             {
                 CountReconnected = 0;
+                IsRunningReconnect = false;
                 cancellationTokenSourceReconnnect.Cancel();
             }
             catch (Exception ex)
@@ -569,7 +571,7 @@ namespace AlteRen
             try
             {
                 // This guard keeps at most one retry loop running per process. The flag is cleared
-                // only in the cancellation handler.
+                // in the cancellation handler, and by Start when its socket connects.
                 if (!IsRunningReconnect)
                 {
                     Step = 1;
@@ -748,8 +750,9 @@ namespace AlteRen
                         IsConnected = false;
                         Console.WriteLine($"\x1b[90m#{Account.TenantId} ({Account.Id}) Start DisconnectionHappened");
                         // One token source is shared by all retry loops, so
-                        // StopReconnectWebsocketClient can cancel whichever loop is running.
-                        if (cancellationTokenSourceReconnnect == null)
+                        // StopReconnectWebsocketClient can cancel whichever loop is running; a
+                        // cancelled one is replaced.
+                        if (cancellationTokenSourceReconnnect == null || cancellationTokenSourceReconnnect.IsCancellationRequested)
                         {
                             cancellationTokenSourceReconnnect = new CancellationTokenSource();
                         }
