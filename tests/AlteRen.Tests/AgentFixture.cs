@@ -139,7 +139,7 @@ namespace AlteRen.Tests
         {
             data ??= new JsonObject();
             data["Id"] = dataId;
-            data["Attachment"] = attachment == null ? null : $"[{{\"Filename\":\"{attachment}\",\"OriginalName\":\"{attachment}\"}}]";
+            data["Attachment"] ??= attachment == null ? null : $"[{{\"Filename\":\"{attachment}\",\"OriginalName\":\"{attachment}\"}}]";
             return ToAgent("rabbitMQMsgQueues", "message", new JsonObject
             {
                 ["Id"] = 1, ["Cmd"] = "Account", ["Source"] = source, ["ToId"] = toId, ["ToName"] = "Pembeli",

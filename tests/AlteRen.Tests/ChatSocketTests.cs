@@ -57,7 +57,7 @@ namespace AlteRen.Tests
         [Fact]
         public async Task RepeatedDelivery_IsAcknowledgedTwice_AndPublishedOnce()
         {
-            long ts = DateTime.UtcNow.Ticks;
+            long ts = (DateTime.UtcNow - DateTime.UnixEpoch).Ticks / 10; // microseconds, as the server counts msg_sv_ts
             var deliver = $"[{{\"cmd\":\"DELIVER\",\"sv_ts\":{ts},\"data\":{{\"content\":\"dua kali {ts}\",\"msg_sv_ts\":{ts},\"rcvr_id\":\"1001\",\"sndr_id\":\"2002\",\"types\":[]}}}}]";
             await f.Frame(deliver);
             await f.Frame(deliver);
@@ -75,8 +75,12 @@ namespace AlteRen.Tests
             var product = await f.Customer(2001, new JsonObject { ["content"] = productText, ["product"] = "4kx9" });
             var invoiceText = $"sudah bayar {Guid.NewGuid()}";
             var invoice = await f.Customer(2001, new JsonObject { ["content"] = invoiceText, ["transaction"] = 5001 });
+            // An invoice whose items have no image list or an empty one, and a card with a second type.
+            var noImages = await f.Customer(2001, new JsonObject { ["transaction"] = 5002 });
+            var cardAndInvoice = await f.Customer(2001, new JsonObject { ["content"] = "kartu dan invoice", ["product"] = "4kx9", ["transaction"] = 5001 });
 
-            var records = await AgentFixture.Until(f.Published, l => l.Count(r => (string)r["Data"]["BodyText"] == invoice) == 2);
+            var records = await AgentFixture.Until(f.Published, l => l.Count(r => (string)r["Data"]["BodyText"] == invoice) == 2
+                && l.Any(r => (string)r["Data"]?["BodyText"] == noImages) && l.Any(r => (string)r["Data"]?["BodyText"] == cardAndInvoice));
             var productRecords = records.Where(r => (string)r["Data"]["BodyText"] == product).ToList();
             Assert.Equal(2, productRecords.Count);
             Assert.Equal(11, (int)productRecords[0]["Detail"]["BodyType"]);
@@ -94,6 +98,13 @@ namespace AlteRen.Tests
             Assert.Equal("https://www.bukalapak.com/payment/invoices/6001", (string)order["url_invoice"]);
             Assert.Equal(invoiceText, (string)invoiceRecords[1]["Detail"]["Body"]);
             Assert.All(invoiceRecords.Concat(productRecords), r => Assert.Equal("Budi Santoso", (string)r["SenderName"]));
+
+            var noImagesOrder = JsonNode.Parse((string)Assert.Single(records, r => (string)r["Data"]["BodyText"] == noImages)["Data"]["BodyHtml"]);
+            Assert.Equal("", (string)JsonNode.Parse((string)noImagesOrder["foto"])["Filename"]);
+            Assert.All(JsonNode.Parse((string)noImagesOrder["items"]).AsArray(), item => Assert.Equal("", (string)item["img"]));
+            var cardRecord = Assert.Single(records, r => (string)r["Data"]["BodyText"] == cardAndInvoice);
+            Assert.Equal("Contact", (string)cardRecord["Cmd"]);
+            Assert.Equal(11, (int)cardRecord["Detail"]["BodyType"]);
         }
 
         [Fact]
@@ -102,7 +113,7 @@ namespace AlteRen.Tests
             var text = $"Siap kirim hari ini {Guid.NewGuid()}";
             await f.Queue("Send", "2002", text, dataId: 501, note: "12");
             await f.Queue("Send", "2002", "", dataId: 502, note: "13", attachment: "sample.png");
-            long ts = DateTime.UtcNow.Ticks;
+            long ts = (DateTime.UtcNow - DateTime.UnixEpoch).Ticks / 10;
             await f.Frame($"[{{\"cmd\":\"DELIVER\",\"sv_ts\":{ts},\"data\":{{\"content\":\"dari HP {ts}\",\"msg_sv_ts\":{ts},\"rcvr_id\":\"2002\",\"sndr_id\":\"1001\",\"types\":[]}}}}]");
 
             var records = await AgentFixture.Until(f.Published, l => l.Any(r => (long)r["Data"]["Id"] == 502) && l.Any(r => (string)r["Data"]["BodyText"] == ts.ToString()));

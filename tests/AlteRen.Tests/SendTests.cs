@@ -17,6 +17,8 @@ namespace AlteRen.Tests
         [Fact]
         public async Task QueuedMessage_IsSentAsText_ThenEachAttachmentAsUploadedImage()
         {
+            // An attachment that is one object, not a list, fails with a message holding braces.
+            await f.Queue("Send", "2001", "lampiran tunggal", data: new JsonObject { ["Attachment"] = "{\"Filename\":\"sample.png\"}" });
             var text = $"Ini fotonya {Guid.NewGuid()}";
             await f.Queue("Send", "2001", text, attachment: "sample.png");
 
@@ -77,6 +79,12 @@ namespace AlteRen.Tests
             var records = await AgentFixture.Until(f.Published, l => l.Count(r => (long)r["Data"]["Id"] == 56 && (string)r["ToId"] == "2002") >= 2);
             Assert.Contains(records, r => (string)r["Detail"]["Body"] == text && (string)r["Detail"]["Note"] == "12");
             Assert.Contains(records, r => (long)r["Data"]["Id"] == 56 && (int)r["Detail"]["BodyType"] == 3);
+
+            // An empty first message: the messages after it are sent, then the files.
+            var after = $"Setelah pesan kosong {Guid.NewGuid()}";
+            Program.Outbox.AddMessage(new List<IdNama> { new IdNama("2002", "Pembeli") }, new List<string> { "", after }, new List<ObsalinFile> { new ObsalinFile { Filename = f.CoordinatorUrl + "file/sample.png" } }, false, true);
+            sent = await SentUntil(l => l.SkipWhile(m => (string)m["content"] != after).Count() >= 2);
+            Assert.Equal("image", (string)sent.SkipWhile(m => (string)m["content"] != after).ElementAt(1)["types"][0]["type"]);
         }
 
         [Fact]

@@ -27,6 +27,22 @@ namespace AlteRen.Tests
             Assert.True(frames.Count(frame => frame.Contains("ACKROOMSERVER")) > rooms);
         }
 
+        /// <summary>Runs during with the Bukalapak stand-in stopped, then starts it again.</summary>
+        private async Task WhileChatServerIsDown(Func<Task> during)
+        {
+            var url = f.Bukalapak.Urls.First();
+            await f.Bukalapak.StopAsync();
+            await f.Bukalapak.DisposeAsync();
+            try
+            {
+                await during();
+            }
+            finally
+            {
+                f.Bukalapak = AgentFixture.StartBukalapak(url);
+            }
+        }
+
         [Fact]
         public async Task RevokedToken_ReportsSessionExpiredOnEachTry_AndMailsOnce()
         {
@@ -65,23 +81,12 @@ namespace AlteRen.Tests
         public async Task LostChatSocket_IsRetried_WaitGrowingThenStartingOver_UntilItReconnects()
         {
             long offset = AgentFixture.LogLength();
-            var url = f.Bukalapak.Urls.First();
-            await f.Bukalapak.StopAsync();
-            await f.Bukalapak.DisposeAsync();
-
             var waits = new List<int>();
-            try
+            await WhileChatServerIsDown(() => AgentFixture.Until(async () =>
             {
-                await AgentFixture.Until(async () =>
-                {
-                    waits = Regex.Matches(await AgentFixture.LogSince(offset), @"Reconnect again in (\d+) seconds").Select(m => int.Parse(m.Groups[1].Value)).ToList();
-                    return waits;
-                }, n => string.Join(",", n).Contains("1,2,3,4,1"), 25);
-            }
-            finally
-            {
-                f.Bukalapak = AgentFixture.StartBukalapak(url);
-            }
+                waits = Regex.Matches(await AgentFixture.LogSince(offset), @"Reconnect again in (\d+) seconds").Select(m => int.Parse(m.Groups[1].Value)).ToList();
+                return waits;
+            }, n => string.Join(",", n).Contains("1,2,3,4,1"), 25));
             Assert.Contains("1,2,3,4,1", string.Join(",", waits));
             await ReconnectedWith(0);
         }
@@ -95,6 +100,19 @@ namespace AlteRen.Tests
             await ReconnectedWith(rooms);
             Assert.Equal("Bukalapak Baru", Program.Session.name);
             Assert.Contains("Bukalapak Baru", File.ReadAllText(f.Sessions + "ChatBukalapak-1001.json"));
+        }
+
+        [Fact]
+        public async Task UpdateSession_WhileTheChatServerIsDown_IsRetried_UntilItReconnects()
+        {
+            long offset = AgentFixture.LogLength();
+            await WhileChatServerIsDown(async () =>
+            {
+                await AgentFixture.Until(() => AgentFixture.LogSince(offset), l => l.Contains("Trying Reconnect"));
+                await UpdateSession(f.Token);
+                await AgentFixture.Until(() => AgentFixture.LogSince(offset), l => Regex.IsMatch(l, "Updating Session.*Socket Disconnected", RegexOptions.Singleline));
+            });
+            await ReconnectedWith(0);
         }
 
         [Fact]
