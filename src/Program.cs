@@ -571,7 +571,8 @@ namespace AlteRen
             try
             {
                 // This guard keeps at most one retry loop running per process. The flag is cleared
-                // in the cancellation handler, and by Start when its socket connects.
+                // in the cancellation handler, by StopReconnectWebsocketClient, and by Start when
+                // its socket connects.
                 if (!IsRunningReconnect)
                 {
                     Step = 1;
