@@ -48,7 +48,6 @@ namespace AlteRen
                     }
                     catch (Exception e)
                     {
-                        var exception = e;
                     }
 
                     try
@@ -57,7 +56,6 @@ namespace AlteRen
                     }
                     catch (Exception e)
                     {
-                        var exception_dispose = e;
                     }
 
                     client = null;
@@ -77,8 +75,7 @@ namespace AlteRen
                 }
                 catch (Exception ex1)
                 {
-                    var exception2 = ex1;
-                    Serilog.Log.Error("Error save session to json file, {0}", exception2.Message);
+                    Serilog.Log.Error("Error save session to json file, {0}", ex1.Message);
                 }
 
                 // The outbox and inbox are built only on the first Start. Later restarts keep the
@@ -137,7 +134,7 @@ namespace AlteRen
 
                 step += 1;
 
-                var url2 = new Uri(ChatM.BukalapakSocketUrl + "?access_token=" + BukalapakSession.access_token + "&client_version=20210302&is_staff=false");
+                var url = new Uri(ChatM.BukalapakSocketUrl + "?access_token=" + BukalapakSession.access_token + "&client_version=20210302&is_staff=false");
                 sndr_idvalidasi = BukalapakSession.user_id;
                 ApiUrl = ChatM.BukalapakApiUrl;
                 ApiUrlImage = ChatM.BukalapakApiUrlImage;
@@ -147,7 +144,7 @@ namespace AlteRen
                 // The library's own reconnection and timeouts are turned off. Reconnecting is
                 // handled by ReconnectWebsocketClient from the disconnect handler and the
                 // start-failure path.
-                client = new WebsocketClient(url2, logger, factory)
+                client = new WebsocketClient(url, logger, factory)
                 {
                     Name = Account.Name,
                     IsReconnectionEnabled = false,
@@ -194,9 +191,9 @@ namespace AlteRen
 
                             StopReconnectWebsocketClient();
                             {
-                                cancellationTokenSourceReconnnect = new CancellationTokenSource();
+                                cancellationTokenSourceReconnect = new CancellationTokenSource();
 
-                                ReconnectWebsocketClient(cancellationTokenSourceReconnnect.Token);
+                                ReconnectWebsocketClient(cancellationTokenSourceReconnect.Token);
                             }
                         }
 
@@ -245,15 +242,15 @@ namespace AlteRen
                 catch (Exception ex)
                 {
                     SendChangeStatus(new ChatM.ObsalinAgent { IsReady = true, IsExpired = true });
-                    if (IsConnected || cancellationTokenSourceReconnnect.IsCancellationRequested)
+                    if (IsConnected || cancellationTokenSourceReconnect.IsCancellationRequested)
                     {
                         IsConnected = false;
 
                         StopReconnectWebsocketClient();
 
-                        cancellationTokenSourceReconnnect = new CancellationTokenSource();
+                        cancellationTokenSourceReconnect = new CancellationTokenSource();
 
-                        ReconnectWebsocketClient(cancellationTokenSourceReconnnect.Token);
+                        ReconnectWebsocketClient(cancellationTokenSourceReconnect.Token);
                         IsExpired = true;
 
                         if (ex.Message.Contains("The server returned status code '404' when status code '101' was expected."))

@@ -144,19 +144,15 @@ namespace AlteRen
 
                     if (types.Count > 0)
                     {
-                        string typeKeuar = types[0].type;
-                        string reference_type = types[0].reference_type;
+                        string type = types[0].type;
                         // With two or more types, the status is forced to 11 and the body type
                         // comes from types[0] alone. Anything other than image or products is
                         // treated as a transaction, so a text reply paired with another type gets
                         // body type 14.
                         if (types.Count > 1)
                         {
-                            var referenced_message_types1 = types[1].referenced_message?.types;
-
                             Detail.Status = 11; // sent
-                            string typeReply = message.types[0].type;
-                            if (typeReply == "image") // img
+                            if (type == "image") // img
                             {
                                 // Images carry no text body. Detail.Body is a JSON object such as
                                 // {"Filename":"<content>"}, and message.content is taken to be the
@@ -166,7 +162,7 @@ namespace AlteRen
                                 ImgContact.Add("Filename", message.content);
                                 Detail.Body = JsonConvert.SerializeObject(ImgContact);
                             }
-                            else if (typeReply == "products")
+                            else if (type == "products")
                             {
                                 Detail.BodyType = 11;
                                 Data.BodyHtml = PesanProduk;
@@ -182,29 +178,29 @@ namespace AlteRen
                             // With a single type, only image, products, transaction, reply and
                             // gray set anything. Any other type string leaves Detail.Body unset,
                             // with body type 1 and status 1.
-                            if (typeKeuar == "image") // img
+                            if (type == "image") // img
                             {
                                 Detail.BodyType = 3;
                                 var ImgContact = new Dictionary<string, Object>();
                                 ImgContact.Add("Filename", message.content);
                                 Detail.Body = JsonConvert.SerializeObject(ImgContact);
                             }
-                            else if (typeKeuar == "products")
+                            else if (type == "products")
                             {
                                 Detail.BodyType = 11;
                                 Data.BodyHtml = PesanProduk;
                             }
-                            else if (typeKeuar == "transaction") // trs
+                            else if (type == "transaction") // trs
                             {
                                 Detail.BodyType = 14;
                                 Data.BodyHtml = PesanTransaksi;
                             }
-                            else if (typeKeuar == "reply") // reply
+                            else if (type == "reply") // reply
                             {
                                 Detail.Status = 11;// sent
                                 Detail.Body = message.content;
                             }
-                            else if (typeKeuar == "gray")
+                            else if (type == "gray")
                             {
                                 Detail.Body = message.content;
                             }
@@ -247,13 +243,11 @@ namespace AlteRen
                     LstQueue.ToName = null;
                     LstQueue.Data = Data;
                     LstQueue.Detail = Detail;
-                    var dateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                     // msg_sv_ts is divided by 1000 before being added as milliseconds, so the
                     // server timestamp is treated as microseconds since the Unix epoch. For
                     // example, 1700000000000000 becomes 1700000000000 ms, which lands in November
                     // 2023 UTC.
-                    dateTime = dateTime.AddMilliseconds(message.msg_sv_ts / 1000d).ToUniversalTime();
-                    LstQueue.Created = dateTime;
+                    LstQueue.Created = DateTime.UnixEpoch.AddMilliseconds(message.msg_sv_ts / 1000d).ToUniversalTime();
                     LstQueue.Contact = Contact;
                     // A customer's message is reported as a Contact record, with the customer
                     // on its contact.
@@ -344,7 +338,7 @@ namespace AlteRen
         private static int CountReconnected = 0;
         private static bool IsRunningReconnect = false;
         private static bool IsConnected = true;
-        private static CancellationTokenSource cancellationTokenSourceReconnnect = new CancellationTokenSource();
+        private static CancellationTokenSource cancellationTokenSourceReconnect = new CancellationTokenSource();
 
     }
 }

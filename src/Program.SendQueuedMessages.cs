@@ -38,7 +38,6 @@ namespace AlteRen
                 List<ObsalinFile> noboxfile;
 
                 step = 2;
-                RabbitMsg msgCopy = msg;
 
                 step = 3;
                 var chatDetail = msg.Data;
@@ -57,17 +56,17 @@ namespace AlteRen
                     step = 7;
                     // Invalid JSON throws here and is logged with step 7. A JSON null gives a null
                     // array and the loop below then throws.
-                    var del = JsonConvert.DeserializeObject<UploadFile[]>(chatDetail.Attachment);
+                    var attachments = JsonConvert.DeserializeObject<UploadFile[]>(chatDetail.Attachment);
 
-                    foreach (var s in del)
+                    foreach (var attachment in attachments)
                     {
                         // No separator is added before "file/", so BaseUrl must end with a slash.
                         // For example, BaseUrl "h/" and Filename "a.jpg" give "h/file/a.jpg".
-                        noboxfile.Add(new ObsalinFile { Filename = ChatM.Cfg.BaseUrl + "file/" + s.Filename, Caption = "" });
+                        noboxfile.Add(new ObsalinFile { Filename = ChatM.Cfg.BaseUrl + "file/" + attachment.Filename, Caption = "" });
 
                         // One placeholder string is added per attachment, so listResultUrl has
                         // exactly as many entries as there are attachments.
-                        listResultUrl.Add(s.OriginalName != null || s.OriginalName != "" ? "[-|<=bukalapak=>|-]" : "[-|<=bukalapak=>|-]");
+                        listResultUrl.Add("[-|<=bukalapak=>|-]");
                     }
                 }
 
@@ -90,11 +89,11 @@ namespace AlteRen
                             ListPsnRbt.Add(new ListRabbit { IdTo = msg.ToId, IdFrom = msg.Detail.ProcessBy.ToString(), IdAgent = msg.Detail.Note == null ? "0" : msg.Detail.Note, IdPesan = chatDetail.Id, Pesan = url, dariCRM = msg.Source == "OutboxCRM" });
                     }
                 }
-                else if (msgCopy.Source == "BotpressCloud")
+                else if (msg.Source == "BotpressCloud")
                 {
                     // Data.Body carries the bot webhook JSON. A null result or null payload means
                     // nothing is sent and nothing is recorded.
-                    var botMap = JsonConvert.DeserializeObject<ChatM.BotCloudWebhook>(msgCopy.Data.Body);
+                    var botMap = JsonConvert.DeserializeObject<ChatM.BotCloudWebhook>(msg.Data.Body);
                     if (botMap != null && botMap.payload != null)
                     {
                         // Image and card replies do not read acc, but every other case prefixes

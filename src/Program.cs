@@ -109,7 +109,7 @@ namespace AlteRen
                     Console.WriteLine($"Agent Bukalapak not found");
                 }
             }
-            #region MyRegion
+            #region Start from the coordinator's arguments
             // Three arguments are required, in this order: account JSON, session JSON and the
             // coordinator port. Any extra arguments are ignored.
             if (args.Length > 2)
@@ -261,19 +261,18 @@ namespace AlteRen
         /// set. A missing field or a failed conversion is logged, and the field keeps its old
         /// value.
         /// </summary>
-        private static void SetStaticField(System.Type className, string fieldName, object value)
+        private static void SetStaticField(System.Type classType, string fieldName, object value)
         {
-            System.Type classType = className;
             if (classType == null)
             {
-                Console.WriteLine($"Class '{className}' not found.");
+                Console.WriteLine($"Class '{classType}' not found.");
                 return;
             }
 
             FieldInfo field = classType.GetField(fieldName, BindingFlags.Static | BindingFlags.Public);
             if (field == null)
             {
-                Console.WriteLine($"Field '{fieldName}' not found in class '{className}'.");
+                Console.WriteLine($"Field '{fieldName}' not found in class '{classType}'.");
                 return;
             }
 
@@ -285,7 +284,7 @@ namespace AlteRen
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error setting value for field '{fieldName}' in class '{className}': {ex.Message}");
+                Console.WriteLine($"Error setting value for field '{fieldName}' in class '{classType}': {ex.Message}");
             }
         }
 
@@ -557,7 +556,7 @@ namespace AlteRen
             {
                 CountReconnected = 0;
                 IsRunningReconnect = false;
-                cancellationTokenSourceReconnnect.Cancel();
+                cancellationTokenSourceReconnect.Cancel();
             }
             catch (Exception ex)
             {
@@ -753,14 +752,14 @@ namespace AlteRen
                         // One token source is shared by all retry loops, so
                         // StopReconnectWebsocketClient can cancel whichever loop is running; a
                         // cancelled one is replaced.
-                        if (cancellationTokenSourceReconnnect == null || cancellationTokenSourceReconnnect.IsCancellationRequested)
+                        if (cancellationTokenSourceReconnect == null || cancellationTokenSourceReconnect.IsCancellationRequested)
                         {
-                            cancellationTokenSourceReconnnect = new CancellationTokenSource();
+                            cancellationTokenSourceReconnect = new CancellationTokenSource();
                         }
 
                         // A retry loop is requested on every disconnect. The IsRunningReconnect
                         // guard makes any extra loops exit at once.
-                        var t = Task.Run(async () => await ReconnectWebsocketClient(cancellationTokenSourceReconnnect.Token), cancellationTokenSourceReconnnect.Token);
+                        var t = Task.Run(async () => await ReconnectWebsocketClient(cancellationTokenSourceReconnect.Token), cancellationTokenSourceReconnect.Token);
 
                         Serilog.Log.Warning($"Disconnection happened, type: {info.Type}, error: {info.Exception?.Message}");
                     });
@@ -769,7 +768,7 @@ namespace AlteRen
 
                     client.MessageReceived.Subscribe(msg =>
                     {
-                        if (msg.MessageType == WebSocketMessageType.Close || msg.MessageType == WebSocketMessageType.Close)
+                        if (msg.MessageType == WebSocketMessageType.Close)
                         {
                             IsConnected = false;
                             return;
