@@ -183,14 +183,14 @@ namespace AlteRen
                     // below read products, id and transaction_id from it. Those fields may not
                     // survive the round-trip into BukalapakDatas.
                     dynamic types = JsonMsgData.types;
-                    string x = JsonMsgData.content;
+                    string content = JsonMsgData.content;
                     // The content arrives HTML-encoded. It is decoded and written back into the
                     // dynamic object before re-serializing, so the typed pesan carries plain text,
                     // for example &amp; becomes &.
-                    var teks = HttpUtility.HtmlDecode(x);
+                    var teks = HttpUtility.HtmlDecode(content);
                     JsonMsgData.content = teks;
-                    string z = JsonConvert.SerializeObject(JsonMsgData);
-                    var pesan = JsonConvert.DeserializeObject<BukalapakDatas>(z);
+                    string json = JsonConvert.SerializeObject(JsonMsgData);
+                    var pesan = JsonConvert.DeserializeObject<BukalapakDatas>(json);
                     var PesanProduk = new Produk();
 
                     // Messages whose sender is not sndr_idvalidasi are treated as coming from the
@@ -224,14 +224,10 @@ namespace AlteRen
                             {
                                 if (type == "products")
                                 {
-                                    // This loop rebinds the dynamic PesanProdukss to the Produk
-                                    // object built in the body. foreach already holds the original
-                                    // enumerator, so the iteration carries on over the original
-                                    // list.
-                                    var PesanProdukss = types[0].products;
-                                    if (PesanProdukss != null)
+                                    var products = types[0].products;
+                                    if (products != null)
                                     {
-                                        foreach (var item in PesanProdukss)
+                                        foreach (var item in products)
                                         {
                                             Log.Debug($"From: {pesan.sndr_id} - Product [{item.name}]");
                                             PesanProduk = new Produk();
@@ -245,9 +241,8 @@ namespace AlteRen
                                             PesanProduk.Price = "";
                                             PesanProduk.Stock = null;
                                             PesanProduk.Notes = "";
-                                            PesanProdukss = PesanProduk;
                                             Step = 7;
-                                            await RabbitContact(pesan, account, JsonConvert.SerializeObject(PesanProdukss), "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
+                                            await RabbitContact(pesan, account, JsonConvert.SerializeObject(PesanProduk), "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
                                         }
                                     }
                                 }
@@ -266,15 +261,15 @@ namespace AlteRen
                                             var ProductList = new List<Dictionary<string, object>>();
                                             inv.data.items.ForEach(product =>
                                             {
-                                                var xz = new Dictionary<string, object>();
-                                                xz.Add("Jumlah", product.quantity);
-                                                xz.Add("Nama", product.name);
-                                                xz.Add("harga", product.price);
+                                                var productDetail = new Dictionary<string, object>();
+                                                productDetail.Add("Jumlah", product.quantity);
+                                                productDetail.Add("Nama", product.name);
+                                                productDetail.Add("harga", product.price);
                                                 // An item with no image, or an empty image list,
                                                 // gets "".
-                                                xz.Add("img", product.stuff.image.large_urls?.FirstOrDefault() ?? "");
-                                                xz.Add("url", product.stuff.product.url ?? "");
-                                                ProductList.Add(xz);
+                                                productDetail.Add("img", product.stuff.image.large_urls?.FirstOrDefault() ?? "");
+                                                productDetail.Add("url", product.stuff.product.url ?? "");
+                                                ProductList.Add(productDetail);
                                             });
 
                                             // items[0] throws on an invoice with no items.
@@ -330,10 +325,10 @@ namespace AlteRen
                                 // message text, once.
                                 if (type == "products")
                                 {
-                                    var PesanProdukss = types[0].products;
-                                    if (PesanProdukss != null)
+                                    var products = types[0].products;
+                                    if (products != null)
                                     {
-                                        foreach (var item in PesanProdukss)
+                                        foreach (var item in products)
                                         {
                                             Log.Debug($"From: {pesan.sndr_id} - Product [{item.name}]");
                                             PesanProduk = new Produk();
@@ -344,9 +339,8 @@ namespace AlteRen
                                             PesanProduk.Price = "";
                                             PesanProduk.Stock = null;
                                             PesanProduk.Notes = "";
-                                            PesanProdukss = PesanProduk;
                                             Step = 9;
-                                            await RabbitContact(pesan, account, JsonConvert.SerializeObject(PesanProdukss), "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
+                                            await RabbitContact(pesan, account, JsonConvert.SerializeObject(PesanProduk), "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
                                         }
                                         if (pesan.content != null && pesan.content != "")
                                         {
@@ -367,13 +361,13 @@ namespace AlteRen
                                             var ProductList = new List<Dictionary<string, object>>();
                                             inv.data.items.ForEach(product =>
                                             {
-                                                var xz = new Dictionary<string, object>();
-                                                xz.Add("Jumlah", product.quantity);
-                                                xz.Add("Nama", product.name);
-                                                xz.Add("harga", product.price);
-                                                xz.Add("img", product.stuff.image.large_urls?.FirstOrDefault() ?? "");
-                                                xz.Add("url", product.stuff.product.url ?? "");
-                                                ProductList.Add(xz);
+                                                var productDetail = new Dictionary<string, object>();
+                                                productDetail.Add("Jumlah", product.quantity);
+                                                productDetail.Add("Nama", product.name);
+                                                productDetail.Add("harga", product.price);
+                                                productDetail.Add("img", product.stuff.image.large_urls?.FirstOrDefault() ?? "");
+                                                productDetail.Add("url", product.stuff.product.url ?? "");
+                                                ProductList.Add(productDetail);
                                             });
 
                                             string gbr = inv.data.items[0].stuff.image.large_urls != null ? inv.data.items[0].stuff.image.large_urls.FirstOrDefault() : "";
@@ -434,10 +428,10 @@ namespace AlteRen
                             {
                                 if (type == "products")
                                 {
-                                    var PesanProdukss = types[0].products;
-                                    if (PesanProdukss != null)
+                                    var products = types[0].products;
+                                    if (products != null)
                                     {
-                                        foreach (var item in PesanProdukss)
+                                        foreach (var item in products)
                                         {
                                             Log.Debug($"Send to: {pesan.rcvr_id} - Product [{item.name}]");
                                             PesanProduk = new Produk();
@@ -448,27 +442,26 @@ namespace AlteRen
                                             PesanProduk.Price = "";
                                             PesanProduk.Stock = null;
                                             PesanProduk.Notes = "";
-                                            PesanProdukss = PesanProduk;
                                             Step = 12;
                                             // ListPsnRbt pairs the seller's outgoing messages with
                                             // entries queued elsewhere, matching on recipient,
                                             // account and exact content. On a match, the original
                                             // agent and message ids are kept and the entry is
                                             // removed, so each queued entry is used at most once.
-                                            ListRabbit rbts2 = ListPsnRbt.FirstOrDefault(x => x.IdTo == pesan.rcvr_id && x.IdFrom == account.Id.ToString() && x.Pesan == pesan.content);
-                                            if (rbts2 != null)
+                                            ListRabbit queuedEntry = ListPsnRbt.FirstOrDefault(x => x.IdTo == pesan.rcvr_id && x.IdFrom == account.Id.ToString() && x.Pesan == pesan.content);
+                                            if (queuedEntry != null)
                                             {
                                                 // When a queued entry matches, the product card is
                                                 // not attached; only the ids from the entry are
                                                 // forwarded.
-                                                await RabbitAccount(pesan, account, "", "", rbts2.IdAgent, rbts2.IdPesan, rbts2.dariCRM);
-                                                ListPsnRbt.Remove(rbts2);
+                                                await RabbitAccount(pesan, account, "", "", queuedEntry.IdAgent, queuedEntry.IdPesan, queuedEntry.dariCRM);
+                                                ListPsnRbt.Remove(queuedEntry);
                                             }
                                             else
                                             {
                                                 // With no match the message is forwarded as agent
                                                 // "0", message id 0, with the third flag false.
-                                                await RabbitAccount(pesan, account, JsonConvert.SerializeObject(PesanProdukss), "", "0", 0, false);
+                                                await RabbitAccount(pesan, account, JsonConvert.SerializeObject(PesanProduk), "", "0", 0, false);
                                             }
                                         }
                                     }
@@ -498,13 +491,13 @@ namespace AlteRen
                                                         var ProductList = new List<Dictionary<string, object>>();
                                                         datas.items.ForEach(product =>
                                                         {
-                                                            var xz = new Dictionary<string, object>();
-                                                            xz.Add("Jumlah", product.quantity);
-                                                            xz.Add("Nama", product.name);
-                                                            xz.Add("harga", product.price);
-                                                            xz.Add("img", product.stuff.image.large_urls?.FirstOrDefault() ?? "");
-                                                            xz.Add("url", product.stuff.product.url ?? "");
-                                                            ProductList.Add(xz);
+                                                            var productDetail = new Dictionary<string, object>();
+                                                            productDetail.Add("Jumlah", product.quantity);
+                                                            productDetail.Add("Nama", product.name);
+                                                            productDetail.Add("harga", product.price);
+                                                            productDetail.Add("img", product.stuff.image.large_urls?.FirstOrDefault() ?? "");
+                                                            productDetail.Add("url", product.stuff.product.url ?? "");
+                                                            ProductList.Add(productDetail);
                                                         });
 
                                                         string gbr = datas.items[0].stuff.image.large_urls != null ? datas.items[0].stuff.image.large_urls.FirstOrDefault() : "";
@@ -539,11 +532,11 @@ namespace AlteRen
                                 {
                                     Step = 13;
                                     Log.Debug("Send to: " + pesan.rcvr_id + " - " + JsonConvert.SerializeObject(pesan.content));
-                                    ListRabbit rbts2 = ListPsnRbt.FirstOrDefault(x => x.IdTo == pesan.rcvr_id && x.IdFrom == account.Id.ToString() && x.Pesan == pesan.content);
-                                    if (rbts2 != null)
+                                    ListRabbit queuedEntry = ListPsnRbt.FirstOrDefault(x => x.IdTo == pesan.rcvr_id && x.IdFrom == account.Id.ToString() && x.Pesan == pesan.content);
+                                    if (queuedEntry != null)
                                     {
-                                        await RabbitAccount(pesan, account, "", "", rbts2.IdAgent, rbts2.IdPesan, rbts2.dariCRM);
-                                        ListPsnRbt.Remove(rbts2);
+                                        await RabbitAccount(pesan, account, "", "", queuedEntry.IdAgent, queuedEntry.IdPesan, queuedEntry.dariCRM);
+                                        ListPsnRbt.Remove(queuedEntry);
                                     }
                                     else
                                     {
@@ -560,11 +553,11 @@ namespace AlteRen
                                     // Image messages are matched against the fixed placeholder
                                     // text, not the content, so an image queued by the agent side
                                     // is paired by recipient and account alone.
-                                    ListRabbit rbts2 = ListPsnRbt.FirstOrDefault(x => x.IdTo == pesan.rcvr_id && x.IdFrom == account.Id.ToString() && x.Pesan == "[-|<=bukalapak=>|-]");
-                                    if (rbts2 != null)
+                                    ListRabbit queuedEntry = ListPsnRbt.FirstOrDefault(x => x.IdTo == pesan.rcvr_id && x.IdFrom == account.Id.ToString() && x.Pesan == "[-|<=bukalapak=>|-]");
+                                    if (queuedEntry != null)
                                     {
-                                        await RabbitAccount(pesan, account, "", "", rbts2.IdAgent, rbts2.IdPesan, rbts2.dariCRM);
-                                        ListPsnRbt.Remove(rbts2);
+                                        await RabbitAccount(pesan, account, "", "", queuedEntry.IdAgent, queuedEntry.IdPesan, queuedEntry.dariCRM);
+                                        ListPsnRbt.Remove(queuedEntry);
                                     }
                                     else
                                     {
@@ -574,10 +567,10 @@ namespace AlteRen
                                 else if (type == "products")
                                 {
                                     Step = 15;
-                                    var PesanProdukss = types[0].products;
-                                    if (PesanProdukss != null)
+                                    var products = types[0].products;
+                                    if (products != null)
                                     {
-                                        foreach (var item in PesanProdukss)
+                                        foreach (var item in products)
                                         {
                                             Log.Debug($"Send to: {pesan.rcvr_id} - Product [{item.name}]");
                                             PesanProduk = new Produk();
@@ -588,16 +581,15 @@ namespace AlteRen
                                             PesanProduk.Price = "";
                                             PesanProduk.Stock = null;
                                             PesanProduk.Notes = "";
-                                            PesanProdukss = PesanProduk;
-                                            ListRabbit rbts2 = ListPsnRbt.FirstOrDefault(x => x.IdTo == pesan.rcvr_id && x.IdFrom == account.Id.ToString() && x.Pesan == pesan.content);
-                                            if (rbts2 != null)
+                                            ListRabbit queuedEntry = ListPsnRbt.FirstOrDefault(x => x.IdTo == pesan.rcvr_id && x.IdFrom == account.Id.ToString() && x.Pesan == pesan.content);
+                                            if (queuedEntry != null)
                                             {
-                                                await RabbitAccount(pesan, account, "", "", rbts2.IdAgent, rbts2.IdPesan, rbts2.dariCRM);
-                                                ListPsnRbt.Remove(rbts2);
+                                                await RabbitAccount(pesan, account, "", "", queuedEntry.IdAgent, queuedEntry.IdPesan, queuedEntry.dariCRM);
+                                                ListPsnRbt.Remove(queuedEntry);
                                             }
                                             else
                                             {
-                                                await RabbitAccount(pesan, account, JsonConvert.SerializeObject(PesanProdukss), "", "0", 0, false);
+                                                await RabbitAccount(pesan, account, JsonConvert.SerializeObject(PesanProduk), "", "0", 0, false);
 
                                                 if (pesan.content != null && pesan.content != "")
                                                 {
@@ -624,13 +616,13 @@ namespace AlteRen
                                                     var ProductList = new List<Dictionary<string, object>>();
                                                     datas.items.ForEach(product =>
                                                     {
-                                                        var xz = new Dictionary<string, object>();
-                                                        xz.Add("Jumlah", product.quantity);
-                                                        xz.Add("Nama", product.name);
-                                                        xz.Add("harga", product.price);
-                                                        xz.Add("img", product.stuff.image.large_urls?.FirstOrDefault() ?? "");
-                                                        xz.Add("url", product.stuff.product.url ?? "");
-                                                        ProductList.Add(xz);
+                                                        var productDetail = new Dictionary<string, object>();
+                                                        productDetail.Add("Jumlah", product.quantity);
+                                                        productDetail.Add("Nama", product.name);
+                                                        productDetail.Add("harga", product.price);
+                                                        productDetail.Add("img", product.stuff.image.large_urls?.FirstOrDefault() ?? "");
+                                                        productDetail.Add("url", product.stuff.product.url ?? "");
+                                                        ProductList.Add(productDetail);
                                                     });
 
                                                     string gbr = datas.items[0].stuff.image.large_urls != null ? datas.items[0].stuff.image.large_urls.FirstOrDefault() : "";
@@ -670,11 +662,11 @@ namespace AlteRen
                                 {
                                     Step = 16;
                                     Log.Debug("Send to: " + pesan.rcvr_id + " - " + JsonConvert.SerializeObject(pesan.content));
-                                    ListRabbit rbts2 = ListPsnRbt.FirstOrDefault(x => x.IdTo == pesan.rcvr_id && x.IdFrom == account.Id.ToString() && x.Pesan == pesan.content);
-                                    if (rbts2 != null)
+                                    ListRabbit queuedEntry = ListPsnRbt.FirstOrDefault(x => x.IdTo == pesan.rcvr_id && x.IdFrom == account.Id.ToString() && x.Pesan == pesan.content);
+                                    if (queuedEntry != null)
                                     {
-                                        await RabbitAccount(pesan, account, "", "", rbts2.IdAgent, rbts2.IdPesan, rbts2.dariCRM);
-                                        ListPsnRbt.Remove(rbts2);
+                                        await RabbitAccount(pesan, account, "", "", queuedEntry.IdAgent, queuedEntry.IdPesan, queuedEntry.dariCRM);
+                                        ListPsnRbt.Remove(queuedEntry);
                                     }
                                     else
                                     {
@@ -687,11 +679,11 @@ namespace AlteRen
                         {
                             Step = 17;
                             Log.Debug("Send to: " + pesan.rcvr_id + " - " + JsonConvert.SerializeObject(pesan.content));
-                            ListRabbit rbts2 = ListPsnRbt.FirstOrDefault(x => x.IdTo == pesan.rcvr_id && x.IdFrom == account.Id.ToString() && x.Pesan == pesan.content);
-                            if (rbts2 != null)
+                            ListRabbit queuedEntry = ListPsnRbt.FirstOrDefault(x => x.IdTo == pesan.rcvr_id && x.IdFrom == account.Id.ToString() && x.Pesan == pesan.content);
+                            if (queuedEntry != null)
                             {
-                                await RabbitAccount(pesan, account, "", "", rbts2.IdAgent, rbts2.IdPesan, rbts2.dariCRM);
-                                ListPsnRbt.Remove(rbts2);
+                                await RabbitAccount(pesan, account, "", "", queuedEntry.IdAgent, queuedEntry.IdPesan, queuedEntry.dariCRM);
+                                ListPsnRbt.Remove(queuedEntry);
                             }
                             else
                             {
