@@ -242,7 +242,7 @@ namespace AlteRen
                                             PesanProduk.Stock = null;
                                             PesanProduk.Notes = "";
                                             Step = 7;
-                                            await RabbitContact(pesan, account, JsonConvert.SerializeObject(PesanProduk), "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
+                                            await RabbitContact(pesan, account, JsonConvert.SerializeObject(PesanProduk), "", senderName, senderProfile, senderUrl);
                                         }
                                     }
                                 }
@@ -299,7 +299,7 @@ namespace AlteRen
                                             OrderObjObsalin.Add("url_invoice", $"https://www.bukalapak.com/payment/invoices/{inv.data.invoice_id}");
 
                                             Log.Debug($"From: {pesan.sndr_id} - Invoice [{inv.data.transaction_id}]");
-                                            await RabbitContact(pesan, account, "", JsonConvert.SerializeObject(OrderObjObsalin), senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
+                                            await RabbitContact(pesan, account, "", JsonConvert.SerializeObject(OrderObjObsalin), senderName, senderProfile, senderUrl);
                                             if(pesan.content != null && pesan.content != "")
                                             {
                                                 Log.Debug("From: " + pesan.sndr_id + " - " + pesan.content);
@@ -307,7 +307,7 @@ namespace AlteRen
                                                 // again, so the second forward carries only the text
                                                 // and not another invoice or product card.
                                                 pesan.types = new List<BukalapakDatasType>();
-                                                await RabbitContact(pesan, account, "", "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
+                                                await RabbitContact(pesan, account, "", "", senderName, senderProfile, senderUrl);
                                             }
                                         }
                                     }
@@ -316,7 +316,7 @@ namespace AlteRen
                                 {
                                     Step = 8;
                                     Log.Debug("From: " + pesan.sndr_id + " - " + pesan.content);
-                                    await RabbitContact(pesan, account, "", "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
+                                    await RabbitContact(pesan, account, "", "", senderName, senderProfile, senderUrl);
                                 }
                             }
                             else
@@ -340,13 +340,13 @@ namespace AlteRen
                                             PesanProduk.Stock = null;
                                             PesanProduk.Notes = "";
                                             Step = 9;
-                                            await RabbitContact(pesan, account, JsonConvert.SerializeObject(PesanProduk), "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
+                                            await RabbitContact(pesan, account, JsonConvert.SerializeObject(PesanProduk), "", senderName, senderProfile, senderUrl);
                                         }
                                         if (pesan.content != null && pesan.content != "")
                                         {
                                             Log.Debug("From: " + pesan.sndr_id + " - " + pesan.content);
                                             pesan.types = new List<BukalapakDatasType>();
-                                            await RabbitContact(pesan, account, "", "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
+                                            await RabbitContact(pesan, account, "", "", senderName, senderProfile, senderUrl);
                                         }
                                     }
                                 }
@@ -391,12 +391,12 @@ namespace AlteRen
                                             OrderObjObsalin.Add("url_invoice", $"https://www.bukalapak.com/payment/invoices/{inv.data.invoice_id}");
 
                                             Log.Debug($"From: {pesan.sndr_id} - Invoice [{inv.data.transaction_id}]");
-                                            await RabbitContact(pesan, account, "", JsonConvert.SerializeObject(OrderObjObsalin), senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
+                                            await RabbitContact(pesan, account, "", JsonConvert.SerializeObject(OrderObjObsalin), senderName, senderProfile, senderUrl);
                                             if (pesan.content != null && pesan.content != "")
                                             {
                                                 Log.Debug("From: " + pesan.sndr_id + " - " + pesan.content);
                                                 pesan.types = new List<BukalapakDatasType>();
-                                                await RabbitContact(pesan, account, "", "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
+                                                await RabbitContact(pesan, account, "", "", senderName, senderProfile, senderUrl);
                                             }
                                         }
                                     }
@@ -405,7 +405,7 @@ namespace AlteRen
                                 {
                                     Step = 10;
                                     Log.Debug("From: " + pesan.sndr_id + " - " + pesan.content);
-                                    await RabbitContact(pesan, account, "", "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
+                                    await RabbitContact(pesan, account, "", "", senderName, senderProfile, senderUrl);
                                 }
                             }
                         }
@@ -413,7 +413,7 @@ namespace AlteRen
                         {
                             Step = 11;
                             Log.Debug("From: " + pesan.sndr_id + " - " + pesan.content);
-                            await RabbitContact(pesan, account, "", "", senderName != "" ? senderName : "", senderProfile != "" ? senderProfile : "", senderUrl != "" ? senderUrl : "");
+                            await RabbitContact(pesan, account, "", "", senderName, senderProfile, senderUrl);
                         }
                         #endregion
 
