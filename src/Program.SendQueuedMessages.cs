@@ -38,12 +38,10 @@ namespace AlteRen
                 List<ObsalinFile> noboxfile;
 
                 step = 2;
-
                 step = 3;
                 var chatDetail = msg.Data;
                 campaignResult = msg.Detail;
 
-                var contact = msg.Contact;
                 step = 5;
                 templateMsgs = new List<string>() { campaignResult.Body };
                 toId = new List<IdNama>() { new IdNama(msg.ToId, msg.ToName) };

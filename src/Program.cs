@@ -759,7 +759,7 @@ namespace AlteRen
 
                         // A retry loop is requested on every disconnect. The IsRunningReconnect
                         // guard makes any extra loops exit at once.
-                        var t = Task.Run(async () => await ReconnectWebsocketClient(cancellationTokenSourceReconnect.Token), cancellationTokenSourceReconnect.Token);
+                        Task.Run(async () => await ReconnectWebsocketClient(cancellationTokenSourceReconnect.Token), cancellationTokenSourceReconnect.Token);
 
                         Serilog.Log.Warning($"Disconnection happened, type: {info.Type}, error: {info.Exception?.Message}");
                     });
